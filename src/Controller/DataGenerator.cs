@@ -2,6 +2,7 @@ using Anwesenheitsprüfung.Model;
 using Anwesenheitsprüfung.Model.Settings_Files;
 using System;
 using System.Configuration;
+using System.Data;
 using System.IO;
 using System.Windows.Media;
 

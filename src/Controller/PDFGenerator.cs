@@ -34,7 +34,7 @@ namespace Anwesenheitsprüfung.Controller
         }
 
 
-        private static Font font = new Font(Font.FontFamily.TIMES_ROMAN, 8);
+        private static Font font = new Font(Font.TIMES_ROMAN, 8);
 
         private static float margin = Utilities.MillimetersToPoints(20);
 
@@ -228,13 +228,13 @@ namespace Anwesenheitsprüfung.Controller
                     n++;
                     row = new PdfPCell();
                     row.Phrase = new iTextSharp.text.Phrase(n.ToString(), font);
-                    row.BackgroundColor = (n % 2 == 0) ? cydavikGreenUltralight : BaseColor.WHITE;
+                    row.BackgroundColor = (n % 2 == 0) ? cydavikGreenUltralight : BaseColor.White;
                     table.AddCell(row);
 
 
                     row = new PdfPCell();
                     row.Phrase = new iTextSharp.text.Phrase(matnr.ToString(), font);
-                    row.BackgroundColor = (n % 2 == 0) ? cydavikGreenUltralight : BaseColor.WHITE;
+                    row.BackgroundColor = (n % 2 == 0) ? cydavikGreenUltralight : BaseColor.White;
                     table.AddCell(row);
                     
                     
@@ -243,7 +243,7 @@ namespace Anwesenheitsprüfung.Controller
                         row = new PdfPCell();
                         row.HorizontalAlignment = alignments[i];
                         row.Phrase = new iTextSharp.text.Phrase(DataGenerator.GetFieldFromStudent(student, tokens[i]), font);
-                        row.BackgroundColor = (n % 2 == 0) ? cydavikGreenUltralight : BaseColor.WHITE;
+                        row.BackgroundColor = (n % 2 == 0) ? cydavikGreenUltralight : BaseColor.White;
                         table.AddCell(row);
                     }
                     
@@ -325,7 +325,7 @@ namespace Anwesenheitsprüfung.Controller
             base.OnEndPage(writer, document);
 
             Rectangle pageSize = document.PageSize;
-            cb.SetColorFill(BaseColor.BLACK);
+            cb.SetColorFill(BaseColor.Black);
             cb.BeginText();
             cb.SetFontAndSize(font.GetCalculatedBaseFont(false), 8);
             cb.SetTextMatrix(pageSize.GetLeft(40), pageSize.GetTop(40));
@@ -342,7 +342,7 @@ namespace Anwesenheitsprüfung.Controller
             // after "von ".
             float len = font.GetCalculatedBaseFont(false).GetWidthPoint(text, 8);
 
-            cb.SetColorFill(BaseColor.BLACK);
+            cb.SetColorFill(BaseColor.Black);
             cb.BeginText();
             cb.SetFontAndSize(font.GetCalculatedBaseFont(false), 8);
             cb.SetTextMatrix(pageSize.GetLeft(40), pageSize.GetBottom(30));
