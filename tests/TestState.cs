@@ -26,7 +26,8 @@ namespace Anwesenheitsprüfung.Tests
             Db.DeleteAllExcelFormats();
             Db.InsertDefaultExcelFormat();
             Settings.Default.Reset();
-            Settings.Default.DataFolder = Directory.CreateTempSubdirectory("anwesenheit").FullName;
+            // The program joins its paths with "\\": they stay inside this folder.
+            Settings.Default.DataFolder = Path.Combine(Directory.CreateTempSubdirectory("anwesenheit").FullName, "Daten");
             ExamHelper.ResetExam();
         }
     }

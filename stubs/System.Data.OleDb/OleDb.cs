@@ -254,7 +254,7 @@ namespace System.Data.OleDb
                 throw new OleDbException("Syntax error in SQL statement: " + CommandText);
 
             ISheet sheet = Sheet(Connection.Workbook, select.Groups[2].Value);
-            string[] sheetColumns = ColumnNames(sheet);
+            string[] sheetColumns = OleDbConnection.ColumnNames(sheet);
 
             var result = new DataTable();
             var sources = new System.Collections.Generic.List<int>();
@@ -282,11 +282,6 @@ namespace System.Data.OleDb
                 result.Rows.Add(sources.Select(i => i < 0 ? "" : Value(row.GetCell(i))).ToArray());
             }
             return result.CreateDataReader();
-        }
-
-        private static string[] ColumnNames(ISheet sheet)
-        {
-            return OleDbConnection.ColumnNames(sheet);
         }
 
         private static ISheet Sheet(IWorkbook workbook, string tableName)
