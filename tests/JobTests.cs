@@ -151,6 +151,7 @@ namespace Anwesenheitsprüfung.Tests
             Assert.Contains("3333333", present);
             Assert.DoesNotContain("1111111", present);
             Assert.Contains("Summe: 2", present);
+            Assert.Contains("Seite 1 von 1", present);
 
             string statistics = PdfText(prefix + "Statistik.pdf");
             Assert.Contains("Angemeldete Studenten 3", statistics);

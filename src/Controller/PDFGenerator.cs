@@ -366,7 +366,7 @@ namespace Anwesenheitsprüfung.Controller
             template.BeginText();
             template.SetFontAndSize(font.GetCalculatedBaseFont(false), 8);
             template.SetTextMatrix(0, 0);
-            template.ShowText("" + writer.PageNumber);
+            template.ShowText("" + (writer.PageNumber - 1));
             template.EndText();
         }
     }
