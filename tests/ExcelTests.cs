@@ -56,10 +56,20 @@ namespace Anwesenheitsprüfung.Tests
             ExcelImporter.ImportExamFromFilePath(path, format);
         }
 
+        /// <summary>
+        /// Opening a file exclusively fails while a connection still holds it open.
+        /// </summary>
+        private static void AssertReleased(string path)
+        {
+            using (File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+        }
+
         [Fact]
         public void ImportReadsStudentsAndExamDetailsFromTheFile()
         {
-            Import(WriteExamSheet("M1_Analysis_Meier_WS26_1.xls"), Db.GetExcelFormat("Standardformat"));
+            string path = WriteExamSheet("M1_Analysis_Meier_WS26_1.xls");
+            Import(path, Db.GetExcelFormat("Standardformat"));
+            AssertReleased(path);
 
             Assert.Equal(2, Db.TotalStudentCount);
             Student max = Db.GetStudent(1234567);
@@ -106,6 +116,10 @@ namespace Anwesenheitsprüfung.Tests
             var rows = ExcelTreiber.ReadFile(path, new[] { "Matrikelnummer", "Name", "Anwesend" }).Rows
                 .Cast<System.Data.DataRow>().Select(r => string.Join("|", r.ItemArray)).ToArray();
             Assert.Equal(new[] { "1234567|Max Muster|", "7654321|Jane O'Neill|Ja" }, rows);
+
+            // A table without its header row throws, and the file is let go all the same.
+            Assert.Throws<IndexOutOfRangeException>(() => ExcelTreiber.WriteFile(new System.Data.DataTable(), path));
+            AssertReleased(path);
         }
     }
 }

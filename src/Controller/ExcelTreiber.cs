@@ -59,33 +59,37 @@ namespace Anwesenheitsprüfung.Controller
         static string getTableName(string connectionString)
         {
 
-            var connection = new OleDbConnection(connectionString);
-            connection.Open();
-            var sheets = connection.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, null);
+            using (var connection = new OleDbConnection(connectionString))
+            {
+                connection.Open();
+                var sheets = connection.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, null);
 
-            // Only the first table in the schema list is read.
-            string tableName = sheets.Rows[0].Field<string>("TABLE_NAME");
+                // Only the first table in the schema list is read.
+                string tableName = sheets.Rows[0].Field<string>("TABLE_NAME");
 
-            Console.WriteLine("Table name: " + tableName);
+                Console.WriteLine("Table name: " + tableName);
 
-            return tableName;
+                return tableName;
+            }
 
         }
 
         static void printColumnNames(string connectionString)
         {
-            var connection = new OleDbConnection(connectionString);
-            connection.Open();
-            var columns = connection.GetOleDbSchemaTable(OleDbSchemaGuid.Columns, null);
-
-            foreach (DataRow row in columns.Rows)
+            using (var connection = new OleDbConnection(connectionString))
             {
-                foreach (var a in row.ItemArray)
-                {
-                    Console.Write(a.ToString() + ", ");
-                }
+                connection.Open();
+                var columns = connection.GetOleDbSchemaTable(OleDbSchemaGuid.Columns, null);
 
-                Console.WriteLine();
+                foreach (DataRow row in columns.Rows)
+                {
+                    foreach (var a in row.ItemArray)
+                    {
+                        Console.Write(a.ToString() + ", ");
+                    }
+
+                    Console.WriteLine();
+                }
             }
         }
 
@@ -126,64 +130,66 @@ namespace Anwesenheitsprüfung.Controller
         {
             var connectionString = getConnectionString(filePath);
 
-            OleDbConnection objConn = new OleDbConnection(connectionString);
-            objConn.Open();
-
-
-            OleDbCommand cmd = new OleDbCommand();
-            cmd.Connection = objConn;
-
-            // Row 0 supplies the column names, and every column is created as VARCHAR. An empty
-            // table throws here.
-            DataRow firstRow = dataTable.Rows[0];
-
-            string createTableString = "CREATE TABLE [table1] (";
-
-            // Each value in the first row must be a string, otherwise the cast throws.
-            foreach (string column in firstRow.ItemArray)
+            using (OleDbConnection objConn = new OleDbConnection(connectionString))
             {
-                createTableString += "`" + column + "` VARCHAR, ";
-            }
+                objConn.Open();
 
-            createTableString = createTableString.TrimEnd(new Char[] { ',', ' ' });
 
-            createTableString += ");";
+                OleDbCommand cmd = new OleDbCommand();
+                cmd.Connection = objConn;
 
-            Console.WriteLine(@"[ExcelTreiber] " + createTableString);
+                // Row 0 supplies the column names, and every column is created as VARCHAR. An empty
+                // table throws here.
+                DataRow firstRow = dataTable.Rows[0];
 
-          
-            cmd.CommandText = createTableString;
-            cmd.ExecuteNonQuery();
+                string createTableString = "CREATE TABLE [table1] (";
 
-            // Data rows start at index 1, because row 0 became the header.
-            for(int i = 1; i < dataTable.Rows.Count; i++)
-            {
-                createTableString = "";
-
-                DataRow row = dataTable.Rows[i];
-
-                string insertCommand = "INSERT INTO [table1] VALUES(";
-
-                foreach (object a in row.ItemArray)
+                // Each value in the first row must be a string, otherwise the cast throws. Names
+                // are changed as mkSQLListString changes them, so ReadFile finds them again.
+                foreach (string column in firstRow.ItemArray)
                 {
-                    // Non-string values, including DBNull, are written as empty strings.
-                    if(a.GetType() == typeof(String)) insertCommand += ("'" + esc((String)a) + "', ");
-                    else insertCommand += "'', ";
-                
+                    createTableString += "`" + column.Replace("`", "_").Replace(".", "#") + "` VARCHAR, ";
                 }
 
-                insertCommand = insertCommand.TrimEnd(new Char[] { ',', ' ' });
+                createTableString = createTableString.TrimEnd(new Char[] { ',', ' ' });
 
-                insertCommand += ");";
+                createTableString += ");";
 
-                Console.WriteLine(@"[ExcelTreiber] " + insertCommand);
+                Console.WriteLine(@"[ExcelTreiber] " + createTableString);
 
-                cmd.CommandText = insertCommand;
-                cmd.ExecuteNonQuery();
           
-            }
+                cmd.CommandText = createTableString;
+                cmd.ExecuteNonQuery();
+
+                // Data rows start at index 1, because row 0 became the header.
+                for(int i = 1; i < dataTable.Rows.Count; i++)
+                {
+                    createTableString = "";
+
+                    DataRow row = dataTable.Rows[i];
+
+                    string insertCommand = "INSERT INTO [table1] VALUES(";
+
+                    foreach (object a in row.ItemArray)
+                    {
+                        // Non-string values, including DBNull, are written as empty strings.
+                        if(a.GetType() == typeof(String)) insertCommand += ("'" + esc((String)a) + "', ");
+                        else insertCommand += "'', ";
+                
+                    }
+
+                    insertCommand = insertCommand.TrimEnd(new Char[] { ',', ' ' });
+
+                    insertCommand += ");";
+
+                    Console.WriteLine(@"[ExcelTreiber] " + insertCommand);
+
+                    cmd.CommandText = insertCommand;
+                    cmd.ExecuteNonQuery();
+          
+                }
             
-            objConn.Close();
+            }
 
         }
 

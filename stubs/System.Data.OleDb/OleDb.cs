@@ -10,7 +10,8 @@
 //   order: numbers as double, empty cells as DBNull; a name the sheet lacks throws;
 // - CREATE TABLE [t] (`a` VARCHAR, ...) adds the worksheet t with its header row;
 // - INSERT INTO [t] VALUES('...', ...) appends a row, '' inside a value being one quote.
-// Each command that changes the workbook writes the file at once.
+// An open connection holds its file open, as Jet does; each command that changes the workbook
+// writes the file at once.
 using System.Data.Common;
 using System.IO;
 using System.Linq;
@@ -51,6 +52,7 @@ namespace System.Data.OleDb
     public sealed class OleDbConnection : DbConnection
     {
         private ConnectionState state = ConnectionState.Closed;
+        private FileStream file;
 
         internal IWorkbook Workbook { get; private set; }
 
@@ -82,32 +84,41 @@ namespace System.Data.OleDb
         }
 
         /// <summary>
-        /// Reads the workbook; a missing file is an empty workbook, written at its first CREATE TABLE.
+        /// Holds the file open until Close, as Jet does, so that no one can open it exclusively
+        /// meanwhile. Reads the workbook; a missing or empty file is an empty workbook.
         /// </summary>
         public override void Open()
         {
-            if (File.Exists(DataSource))
-            {
-                using (var stream = File.OpenRead(DataSource))
-                    Workbook = new HSSFWorkbook(stream);
-            }
-            else
-            {
-                Workbook = new HSSFWorkbook();
-            }
+            file = new FileStream(DataSource, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+            var copy = new MemoryStream();
+            file.CopyTo(copy);
+            copy.Position = 0;
+            Workbook = copy.Length > 0 ? new HSSFWorkbook(copy) : new HSSFWorkbook();
             state = ConnectionState.Open;
         }
 
         public override void Close()
         {
+            if (file != null) file.Dispose();
+            file = null;
             Workbook = null;
             state = ConnectionState.Closed;
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing) Close();
+            base.Dispose(disposing);
+        }
+
         internal void Save()
         {
-            using (var stream = File.Create(DataSource))
-                Workbook.Write(stream);
+            var copy = new MemoryStream();
+            Workbook.Write(copy);
+            byte[] bytes = copy.ToArray();
+            file.SetLength(0);
+            file.Write(bytes, 0, bytes.Length);
+            file.Flush();
         }
 
         internal static string SheetName(string tableName)
