@@ -65,13 +65,15 @@ namespace Anwesenheitsprüfung.Engine
         /// </summary>
         private static string getTableName(string connectionString)
         {
-            OleDbConnection connection = new OleDbConnection(connectionString);
-            connection.Open();
-            DataTable tables = connection.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, null);
-            string tableName = tables.Rows[0].Field<string>("TABLE_NAME");
-            Console.WriteLine("Table name: " + tableName);
+            using (OleDbConnection connection = new OleDbConnection(connectionString))
+            {
+                connection.Open();
+                DataTable tables = connection.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, null);
+                string tableName = tables.Rows[0].Field<string>("TABLE_NAME");
+                Console.WriteLine("Table name: " + tableName);
             
-            return tableName;
+                return tableName;
+            }
         }
 
 
@@ -79,19 +81,21 @@ namespace Anwesenheitsprüfung.Engine
 
         private static void printColumnNames(string connectionString)
         {
-            OleDbConnection connection = new OleDbConnection(connectionString);
-            connection.Open();
-            DataTable tables = connection.GetOleDbSchemaTable(OleDbSchemaGuid.Columns, null);
-
-
-            foreach (DataRow dataRow in tables.Rows)
+            using (OleDbConnection connection = new OleDbConnection(connectionString))
             {
-                foreach (Object obj in dataRow.ItemArray)
-                {
-                    Console.Write(obj.ToString() + ", ");
-                }
+                connection.Open();
+                DataTable tables = connection.GetOleDbSchemaTable(OleDbSchemaGuid.Columns, null);
 
-                Console.WriteLine();
+
+                foreach (DataRow dataRow in tables.Rows)
+                {
+                    foreach (Object obj in dataRow.ItemArray)
+                    {
+                        Console.Write(obj.ToString() + ", ");
+                    }
+
+                    Console.WriteLine();
+                }
             }
 
         }
@@ -137,61 +141,62 @@ namespace Anwesenheitsprüfung.Engine
         public static void WriteFile(DataTable dataTable, String filePath)
         {
             string connectionString = getConnectionString(filePath);
-            OleDbConnection connection = new OleDbConnection(connectionString);
-            connection.Open();
-            // to execute the SQL command that creates the table
-            OleDbCommand cmd = new OleDbCommand();
-            cmd.Connection = connection;
-            // Use the header row to create a table called table1
-            DataRow firstRow = dataTable.Rows[0];
-            string sqlCreateTable = "CREATE TABLE [table1] (";
-            foreach (Object obj in firstRow.ItemArray)
+            using (OleDbConnection connection = new OleDbConnection(connectionString))
             {
-                sqlCreateTable += "`" + ((String)obj).Replace("`", "_") + "` VARCHAR, ";
-            }
-            // Removes the trailing ", " left by the last column.
-            sqlCreateTable = sqlCreateTable.TrimEnd(',', ' ');
-            sqlCreateTable += ");";
-            Console.WriteLine("[" + typeof(ExcelTreiber).Name + "] " + sqlCreateTable);
-            cmd.CommandText = sqlCreateTable;
-
-            cmd.ExecuteNonQuery();
-
-            // Transfer Rows
-            for (int i = 1; i < dataTable.Rows.Count; i++)
-            {
-                // This assignment has no effect on the insert below.
-                sqlCreateTable = "";
-
-                DataRow currentRow = dataTable.Rows[i];
-
-                string sqlInsertPart = "INSERT INTO [table1] VALUES(";
-                // The parameters are positional: OLE DB binds each "?" by its order, so the "@pN"
-                // names are used only for labelling, and the list has to be cleared for every row.
-                cmd.Parameters.Clear();
-                foreach (Object obj in currentRow.ItemArray)
+                connection.Open();
+                // to execute the SQL command that creates the table
+                OleDbCommand cmd = new OleDbCommand();
+                cmd.Connection = connection;
+                // Use the header row to create a table called table1
+                DataRow firstRow = dataTable.Rows[0];
+                string sqlCreateTable = "CREATE TABLE [table1] (";
+                foreach (Object obj in firstRow.ItemArray)
                 {
-                    // Any value that is not a string, DBNull among them, is written as an empty
-                    // string.
-                    if (obj.GetType() == typeof(String))
-                    {
-                        sqlInsertPart += "?, ";
-                        cmd.Parameters.AddWithValue("@p" + cmd.Parameters.Count, (String)obj);
-                    }
-                    else
-                    {
-                        sqlInsertPart += "?, ";
-                        cmd.Parameters.AddWithValue("@p" + cmd.Parameters.Count, "");
-                    }
+                    sqlCreateTable += "`" + ((String)obj).Replace("`", "_").Replace(".", "#") + "` VARCHAR, ";
                 }
-                sqlInsertPart = sqlInsertPart.TrimEnd(',', ' ');
-                sqlInsertPart += ");";
-                Console.WriteLine("[" + typeof(ExcelTreiber).Name + "] " + sqlInsertPart);
-                cmd.CommandText = sqlInsertPart;
+                // Removes the trailing ", " left by the last column.
+                sqlCreateTable = sqlCreateTable.TrimEnd(',', ' ');
+                sqlCreateTable += ");";
+                Console.WriteLine("[" + typeof(ExcelTreiber).Name + "] " + sqlCreateTable);
+                cmd.CommandText = sqlCreateTable;
 
                 cmd.ExecuteNonQuery();
+
+                // Transfer Rows
+                for (int i = 1; i < dataTable.Rows.Count; i++)
+                {
+                    // This assignment has no effect on the insert below.
+                    sqlCreateTable = "";
+
+                    DataRow currentRow = dataTable.Rows[i];
+
+                    string sqlInsertPart = "INSERT INTO [table1] VALUES(";
+                    // The parameters are positional: OLE DB binds each "?" by its order, so the "@pN"
+                    // names are used only for labelling, and the list has to be cleared for every row.
+                    cmd.Parameters.Clear();
+                    foreach (Object obj in currentRow.ItemArray)
+                    {
+                        // Any value that is not a string, DBNull among them, is written as an empty
+                        // string.
+                        if (obj.GetType() == typeof(String))
+                        {
+                            sqlInsertPart += "?, ";
+                            cmd.Parameters.AddWithValue("@p" + cmd.Parameters.Count, (String)obj);
+                        }
+                        else
+                        {
+                            sqlInsertPart += "?, ";
+                            cmd.Parameters.AddWithValue("@p" + cmd.Parameters.Count, "");
+                        }
+                    }
+                    sqlInsertPart = sqlInsertPart.TrimEnd(',', ' ');
+                    sqlInsertPart += ");";
+                    Console.WriteLine("[" + typeof(ExcelTreiber).Name + "] " + sqlInsertPart);
+                    cmd.CommandText = sqlInsertPart;
+
+                    cmd.ExecuteNonQuery();
+                }
             }
-            connection.Close();
         }
         
     }
