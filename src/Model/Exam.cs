@@ -104,8 +104,8 @@ namespace Anwesenheitsprüfung.Model
         }
 
         /// <summary>
-        /// Gives header fields by the keys in Tokens; "datum" returns only the time of day, not the
-        /// date, and an unknown key throws.
+        /// Gives header fields by the keys in Tokens; "datum" returns the date, and an unknown key
+        /// throws.
         /// </summary>
         public String this[string s]
         {
@@ -113,7 +113,7 @@ namespace Anwesenheitsprüfung.Model
             {
                 switch (s) {
                     case "datum":
-                        return Datum.ToShortTimeString();
+                        return Datum.ToShortDateString();
                     case "modulname":
                         return Modulname;
                     case "modulnummer":
@@ -503,7 +503,10 @@ namespace Anwesenheitsprüfung.Model
             }
             catch (Exception e) {
                 Console.WriteLine("[" + typeof(Exam).Name + "] Kontrollierter Fehler beim Laden: " + e.Message);
-                // A missing or unreadable file gives a fresh, empty exam instead of an error.
+                // A missing file gives a fresh, empty exam; a file that is there but can't be read
+                // is not saved over, so the error goes on to the caller.
+                if (reader != null) reader.Close();
+                if (File.Exists(savepath)) throw;
                 result = new Exam();
                 result.Reset();
             }
@@ -513,8 +516,7 @@ namespace Anwesenheitsprüfung.Model
             }
 
             Console.WriteLine("[" + typeof(Exam).Name + "] Done!");
-            // Adding the listener calls save at once, so a fallback exam replaces a damaged
-            // autosave file straight away.
+            // Adding the listener calls save at once, so a fallback exam is written straight away.
             result.registerExamListener(result);
             instance = result;
         }
