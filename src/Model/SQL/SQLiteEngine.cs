@@ -57,9 +57,11 @@ namespace Anwesenheitsprüfung.Model.SQL
             lock (connection)
             {
                 log(sql);
-                var command = new System.Data.SQLite.SQLiteCommand(connection);
-                command.CommandText = sql;
-                command.ExecuteNonQuery();
+                using (var command = new System.Data.SQLite.SQLiteCommand(connection))
+                {
+                    command.CommandText = sql;
+                    command.ExecuteNonQuery();
+                }
             }
         }
 
@@ -76,12 +78,16 @@ namespace Anwesenheitsprüfung.Model.SQL
 
 
 
-                var command = new System.Data.SQLite.SQLiteCommand(connection);
-                command.CommandText = sql;
-                var da = new System.Data.SQLite.SQLiteDataAdapter(command);
-                var ds = new System.Data.DataSet();
-                da.Fill(ds);
-                return ds;
+                using (var command = new System.Data.SQLite.SQLiteCommand(connection))
+                {
+                    command.CommandText = sql;
+                    using (var da = new System.Data.SQLite.SQLiteDataAdapter(command))
+                    {
+                        var ds = new System.Data.DataSet();
+                        da.Fill(ds);
+                        return ds;
+                    }
+                }
             }
         }
 
