@@ -81,12 +81,11 @@ namespace Anwesenheitsprüfung.Pages {
         private void changeMode() {
             if (SQLiteDatabaseInterface.Instance.StudentExists(matrikelnummer)) {
                 title_label.Content = "Studierenden bearbeiten";
-                // Opacity only hides the delete button in add mode; it stays clickable and would
-                // call DeleteStudent with the given number.
                 delete_btn.Opacity = 100;
             } else {
                 title_label.Content = "Studierenden hinzufügen";
-                delete_btn.Opacity = 0;
+                // Hidden, not only transparent, so that no click reaches it in add mode.
+                delete_btn.Visibility = Visibility.Hidden;
                 attendant_checkbox.IsChecked = true;
             }
         }
@@ -109,10 +108,10 @@ namespace Anwesenheitsprüfung.Pages {
             string errormsg = "";
             int matrikel_num = -1;
             try {
-                // A non-numeric entry is caught here; the student is then not saved and the dialog
-                // shows the message instead.
+                // A non-numeric or too large entry is caught here; the student is then not saved
+                // and the dialog shows the message instead.
                 matrikel_num = Convert.ToInt32(matrikel_nummer_textbox.Text);
-            } catch (FormatException) {
+            } catch (Exception e) when (e is FormatException || e is OverflowException) {
                 errormsg = "Die eingegebene Matrikelnummer ist ungültig.";
             }
 

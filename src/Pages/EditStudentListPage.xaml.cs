@@ -78,11 +78,11 @@ namespace Anwesenheitsprüfung.Pages
 
             attendent_btn.Click += (c, e) =>
             {
-                // The index is saved because fill() clears the list, which drops the selection.
+                // The index is saved because fill() clears the list, which drops the selection;
+                // fill() selects it again once the rows are in.
                 int selectedIndex = listView.SelectedIndex;
                 SQLiteDatabaseInterface.Instance.MarkStudentAsAttendent((listView.SelectedItem as StudentForList).Matrikelnummer);
-                fill();
-                listView.SelectedIndex = selectedIndex;
+                fill(selectedIndex);
             };
 
             edit_btn.Click += (c, e) =>
@@ -117,13 +117,19 @@ namespace Anwesenheitsprüfung.Pages
             }
         }
 
-        private void fill()
+        /// <summary>
+        /// Counts the loads, so that the rows of a load that a newer one has replaced are dropped.
+        /// </summary>
+        private int fillCount;
+
+        private void fill(int selectedIndex = -1)
         {
             MainWindow.Instance.SetLoading(true, "Lade Studenten...");
 
             // Cleared before reloading, so each search replaces the rows instead of appending to
             // them.
             listView.Items.Clear();
+            int fillNumber = ++fillCount;
 
             // The term is read on the GUI thread before the background work, since WPF controls
             // may only be accessed from the thread that owns them.
@@ -143,7 +149,7 @@ namespace Anwesenheitsprüfung.Pages
                     // UI thread.
                     ConcurrencyHelper.RunInGUI(delegate ()
                     {
-                        listView.Items.Add(new StudentForList(w.Key, w.Value));
+                        if (fillNumber == fillCount) listView.Items.Add(new StudentForList(w.Key, w.Value));
                     });
                 });
 
@@ -151,6 +157,7 @@ namespace Anwesenheitsprüfung.Pages
                 // once the rows are in.
                 ConcurrencyHelper.RunInGUI(delegate ()
                 {
+                    if (fillNumber == fillCount) listView.SelectedIndex = selectedIndex;
                     updateSelectionStatus();
                     MainWindow.Instance.SetLoading(false, "<loading>");
                 });

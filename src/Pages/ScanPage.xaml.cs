@@ -63,9 +63,12 @@ namespace Anwesenheitsprüfung.Pages
             e.Handled = !isNumeric(e.Key) && e.Key != Key.Back && !ENTER_KEYS.Contains(e.Key);
         }
 
+        /// <summary>
+        /// With a modifier such as Shift held, a digit key types a symbol, so it doesn't count.
+        /// </summary>
         private static bool isNumeric(Key k)
         {
-            return (k >= Key.D0 && k <= Key.D9) || (k >= Key.NumPad0 && k <= Key.NumPad9);
+            return Keyboard.Modifiers == ModifierKeys.None && ((k >= Key.D0 && k <= Key.D9) || (k >= Key.NumPad0 && k <= Key.NumPad9));
         }
 
         /// <summary>

@@ -72,8 +72,8 @@ namespace Anwesenheitsprüfung.Pages
             Settings.Default.Save();
 
             // Formats are replaced wholesale: every stored format is deleted and the grid rows are
-            // inserted again in grid order. Two rows with the same name are both inserted;
-            // AllExcelFormats then fails when it reads them back.
+            // inserted again in grid order. Of two rows with the same name, the table's "On
+            // Conflict Replace" keeps the later one.
             SQLiteDatabaseInterface.Instance.DeleteAllExcelFormats();
             for (int i = 0; i < DataGridValues.Count; i++)
             {
