@@ -92,7 +92,8 @@ namespace Anwesenheitsprüfung.Controller
                     
                     SQLiteDatabaseInterface.Instance.AddStudent(matrikelnummer, student);
                 }
-                // Only such a row is skipped; an error of the database goes on to the caller.
+                // Only a row whose number is no integer is skipped; a database error goes on to the
+                // caller.
                 catch (Exception e) when (e is FormatException || e is OverflowException)
                 {
                     Console.WriteLine("[ExcelImpoter] skipping DataTable Entry: " + e.Message);
