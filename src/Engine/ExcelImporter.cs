@@ -35,7 +35,8 @@ namespace Anwesenheitsprüfung.Engine
             // read.
             Exam.Instance.Reset();
             // Removing itself as listener stops every AddStudent during the import from writing
-            // the autosave file; the listener is added back once the import ends, also when it fails.
+            // the autosave file; the listener is added back once the import ends, also when it
+            // fails.
             Exam.Instance.removeExamListener(Exam.Instance);
             try
             {
