@@ -221,20 +221,20 @@ namespace Anwesenheitsprüfung.Controller
                 Student student = studentList[matnr];
                 if (predicate(student))
                 {
-                    BaseColor cydavikGreenUltralight = new BaseColor(235, 235, 235);
+                    BaseColor grey = new BaseColor(235, 235, 235);
                   
                     // n counts only the listed students. It numbers the rows, alternates their
                     // shading (even rows grey) and becomes the total in the sum row.
                     n++;
                     row = new PdfPCell();
                     row.Phrase = new iTextSharp.text.Phrase(n.ToString(), font);
-                    row.BackgroundColor = (n % 2 == 0) ? cydavikGreenUltralight : BaseColor.White;
+                    row.BackgroundColor = (n % 2 == 0) ? grey : BaseColor.White;
                     table.AddCell(row);
 
 
                     row = new PdfPCell();
                     row.Phrase = new iTextSharp.text.Phrase(matnr.ToString(), font);
-                    row.BackgroundColor = (n % 2 == 0) ? cydavikGreenUltralight : BaseColor.White;
+                    row.BackgroundColor = (n % 2 == 0) ? grey : BaseColor.White;
                     table.AddCell(row);
                     
                     
@@ -243,7 +243,7 @@ namespace Anwesenheitsprüfung.Controller
                         row = new PdfPCell();
                         row.HorizontalAlignment = alignments[i];
                         row.Phrase = new iTextSharp.text.Phrase(DataGenerator.GetFieldFromStudent(student, tokens[i]), font);
-                        row.BackgroundColor = (n % 2 == 0) ? cydavikGreenUltralight : BaseColor.White;
+                        row.BackgroundColor = (n % 2 == 0) ? grey : BaseColor.White;
                         table.AddCell(row);
                     }
                     

@@ -226,13 +226,12 @@ namespace Anwesenheitsprüfung.Pages
 
         private void updateExamStatisticsField()
         {
-            // Despite its name this holds the number of students marked present.
-            int total_student_count = SQLiteDatabaseInterface.Instance.AttendantStudentCount;
+            int attendant_student_count = SQLiteDatabaseInterface.Instance.AttendantStudentCount;
             int not_signedin_student_count = SQLiteDatabaseInterface.Instance.NotSignedInStudentCount;
             // Absent = all students minus those present, so students who were not signed in but
             // are absent count here too.
-            int not_attendant_student_count = SQLiteDatabaseInterface.Instance.TotalStudentCount - total_student_count;
-            Anwes.Values = new ChartValues<LiveCharts.Defaults.ObservableValue> { new LiveCharts.Defaults.ObservableValue(total_student_count) };
+            int not_attendant_student_count = SQLiteDatabaseInterface.Instance.TotalStudentCount - attendant_student_count;
+            Anwes.Values = new ChartValues<LiveCharts.Defaults.ObservableValue> { new LiveCharts.Defaults.ObservableValue(attendant_student_count) };
             NAnwes.Values = new ChartValues<LiveCharts.Defaults.ObservableValue> { new LiveCharts.Defaults.ObservableValue(not_attendant_student_count) };
             NAngem.Values = new ChartValues<LiveCharts.Defaults.ObservableValue> { new LiveCharts.Defaults.ObservableValue(not_signedin_student_count) };
         }
