@@ -290,9 +290,7 @@ namespace Anwesenheitsprüfung.Controller
         {
             if (input == null) return "";
 
-            string temp = input.Replace("'", "''");
-
-            return temp;
+            return input.Replace("'", "''");
         }
 
         /// <summary>

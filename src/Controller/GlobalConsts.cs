@@ -4,7 +4,6 @@ using Anwesenheitsprüfung.Controller;
 using System.Windows.Media;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
 
 namespace Anwesenheitsprüfung.Controller
 {

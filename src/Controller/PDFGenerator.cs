@@ -38,9 +38,9 @@ namespace Anwesenheitsprüfung.Controller
 
         private static float margin = Utilities.MillimetersToPoints(20);
 
-        private static BaseColor cydavikGreenBase = new BaseColor((int)Model.Settings_Files.Constants.Default.CYDAVIK_GREEN.R
-                                                            , (int)Model.Settings_Files.Constants.Default.CYDAVIK_GREEN.G
-                                                            , (int)Model.Settings_Files.Constants.Default.CYDAVIK_GREEN.B
+        private static BaseColor cydavikGreenBase = new BaseColor(Model.Settings_Files.Constants.Default.CYDAVIK_GREEN.R
+                                                            , Model.Settings_Files.Constants.Default.CYDAVIK_GREEN.G
+                                                            , Model.Settings_Files.Constants.Default.CYDAVIK_GREEN.B
                                                             , 200);
 
 

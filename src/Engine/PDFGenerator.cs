@@ -19,7 +19,7 @@ namespace Anwesenheitsprüfung.Engine
         /// <summary>
         /// Alpha 200 of 255 makes the header fill a bit transparent.
         /// </summary>
-        static BaseColor cydavikGreenBase = new BaseColor((GlobalConsts.CYDAVIK_GREEN.R), (GlobalConsts.CYDAVIK_GREEN.G), (GlobalConsts.CYDAVIK_GREEN.B), 200);
+        static BaseColor cydavikGreenBase = new BaseColor(GlobalConsts.CYDAVIK_GREEN.R, GlobalConsts.CYDAVIK_GREEN.G, GlobalConsts.CYDAVIK_GREEN.B, 200);
 
         /// <summary>
         /// Exam header fields go into the file name, so every character that is invalid in a file
@@ -231,7 +231,7 @@ namespace Anwesenheitsprüfung.Engine
                 Student student = Exam.Instance.GetStudent(matrikelnummer);
                 if (predicate(student))
                 {
-                    BaseColor grey = new BaseColor((235),(235),(235));
+                    BaseColor grey = new BaseColor(235, 235, 235);
                     i += 1;
                     cell = new PdfPCell();
                     cell.Phrase = new Phrase(i + "", font);

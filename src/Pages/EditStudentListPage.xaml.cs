@@ -209,11 +209,11 @@ namespace Anwesenheitsprüfung.Pages
             {
                 var headerName = Settings.Default.SortedHeaderName;
                 var header = GridViewSort.GetColumnHeader(listView).Where(x => (string)x.Content == headerName).First();
-                GridViewSort.ApplySort(listView.Items, GridViewSort.GetPropertyName(((header).Column)), listView, header);
-                Boolean direction = Anwesenheitsprüfung.Model.Settings_Files.Settings.Default.SortedHeaderDirection;
+                GridViewSort.ApplySort(listView.Items, GridViewSort.GetPropertyName(header.Column), listView, header);
+                Boolean direction = Settings.Default.SortedHeaderDirection;
                 // When SortedHeaderDirection is true, ApplySort runs a second time on the same
                 // column.
-                if (direction) GridViewSort.ApplySort(listView.Items, GridViewSort.GetPropertyName(((header).Column)), listView, header);
+                if (direction) GridViewSort.ApplySort(listView.Items, GridViewSort.GetPropertyName(header.Column), listView, header);
             }
             catch (Exception) { Console.WriteLine("SORTING NOT POSSIBLE"); }
         }

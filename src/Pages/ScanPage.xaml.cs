@@ -35,7 +35,7 @@ namespace Anwesenheitsprüfung.Pages
         /// Tab counts as confirming the input so that a scanner ending with Tab submits like Enter
         /// does.
         /// </summary>
-        private Key[] ENTER_KEYS = new Key[] { Key.Return, Key.Return, Key.Tab };
+        private Key[] ENTER_KEYS = new Key[] { Key.Enter, Key.Return, Key.Tab };
 
         public ScanPage()
         {
