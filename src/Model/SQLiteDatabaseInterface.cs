@@ -40,7 +40,8 @@ namespace Anwesenheitsprüfung.Model
         }
 
         /// <summary>
-        /// Plain INSERT, so this fails if the Matrikelnummer already exists.
+        /// Plain INSERT; the table's "On Conflict Replace" overwrites a student with the same
+        /// Matrikelnummer.
         /// </summary>
         public void AddStudent(int matrikelnummer, Student student)
         {
@@ -248,8 +249,7 @@ namespace Anwesenheitsprüfung.Model
                 student.DateModified = DateTime.Now.ToUniversalTime();
                 student.ScanDate = DateTime.Now.ToUniversalTime();
                 student.Attendant = true;
-                // AddStudent does a plain INSERT on a row that GetStudent just found; how that
-                // resolves depends on Student.toSQL with its true flag.
+                // AddStudent's INSERT replaces the row that GetStudent just found.
                 AddStudent(matrikelnummer, student);
             }
         }

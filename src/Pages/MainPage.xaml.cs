@@ -111,7 +111,7 @@ namespace Anwesenheitsprüfung.Pages
 					
 					DialogWindow.Show("Auswertung erfolgreich beendet!", DialogWindowMode.Ok);
 					
-					// Opens the report with the program registered for its file type.
+					// Opens the report folder.
 					System.Diagnostics.Process.Start(DataGenerator.ReportPath);
 				});
 			});
